@@ -1,0 +1,271 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Text.RegularExpressions;
+
+internal partial class CSQLHandler : IDisposable
+{
+	private SqlConnection m_objSecuritySqlConnection;
+
+	private SqlCommand m_objCmd;
+
+	private string m_strServerName;
+
+	private string m_strDatabaseName;
+
+	private string m_strUserName;
+
+	private string m_strPassword;
+
+	private int m_nAuthMode;
+
+	private int m_nConnTimeOut;
+
+	private int m_nQueryTimeout;
+
+	private bool m_bForceReconnect;
+
+	private string m_strLastError;
+
+	public CSQLHandler()
+	{
+		m_strServerName = string.Empty;
+		m_strDatabaseName = string.Empty;
+		m_bForceReconnect = false;
+		m_objSecuritySqlConnection = null;
+		m_objCmd = null;
+	}
+
+	private void ReleaseResources()
+	{
+		try
+		{
+			if (m_objSecuritySqlConnection != null)
+			{
+				CloseConnection();
+			}
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+		}
+	}
+
+	private void SetlastError(string strError)
+	{
+		m_strLastError = strError;
+	}
+
+	public void InitializeDBDetails(string strSqlServername, string strUserName, string strPassword, int nAuthMode, int nConnTimeOut, int nQueryTimeout)
+	{
+		m_strServerName = strSqlServername;
+		m_strUserName = strUserName;
+		m_strPassword = strPassword;
+		m_nAuthMode = nAuthMode;
+		m_nConnTimeOut = nConnTimeOut;
+		m_nQueryTimeout = nQueryTimeout;
+	}
+
+	public bool IsDbOpen()
+	{
+		try
+		{
+			if (m_objSecuritySqlConnection == null || m_objSecuritySqlConnection.Database == "")
+			{
+				return false;
+			}
+			return true;
+		}
+		catch (SqlException)
+		{
+			return false;
+		}
+	}
+
+	public bool MakeSQLConnection(bool bForceConnect, string strDatabaseName)
+	{
+		m_strDatabaseName = strDatabaseName;
+		m_bForceReconnect = bForceConnect;
+		return MakeSQLConnection();
+	}
+
+	public bool OpenDB(string strDBName)
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			if (m_objSecuritySqlConnection == null && !MakeSQLConnection())
+			{
+				return false;
+			}
+			if (strDBName == "")
+			{
+				string strLastError = "Please specify database name.";
+				m_strLastError = strLastError;
+				return false;
+			}
+			m_objSecuritySqlConnection.ChangeDatabase(strDBName);
+			return true;
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+			return false;
+		}
+	}
+
+	public bool CloseConnection()
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			m_objSecuritySqlConnection.Close();
+			m_objSecuritySqlConnection = null;
+			GC.Collect();
+		}
+		catch (SqlException ex)
+		{
+			string message = ex.Message;
+			m_strLastError = message;
+			return false;
+		}
+		return true;
+	}
+
+	public bool ExecuteQuery(string strQuery, int nQueryTimeout)
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			if (m_objCmd == null)
+			{
+				m_strLastError = "Cannot connect to database";
+				return false;
+			}
+			if (nQueryTimeout > 60)
+			{
+				m_objCmd.CommandTimeout = nQueryTimeout;
+			}
+			m_objCmd.CommandText = strQuery;
+			m_objCmd.ExecuteNonQuery();
+			m_objCmd.CommandTimeout = m_nQueryTimeout;
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+			return false;
+		}
+		return true;
+	}
+
+	public bool ExecuteAndReteieveSingleValue(string strQuery, ref object objVal, int nQueryTimeout)
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			if (m_objCmd == null)
+			{
+				m_strLastError = "Cannot connect to database";
+				return false;
+			}
+			if (nQueryTimeout > 60)
+			{
+				m_objCmd.CommandTimeout = nQueryTimeout;
+			}
+			m_objCmd.CommandText = strQuery;
+			objVal = m_objCmd.ExecuteScalar();
+			m_objCmd.CommandTimeout = m_nQueryTimeout;
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+			return false;
+		}
+		return true;
+	}
+
+	public bool ExecuteAndReteieveMultipleValue(string strQuery, ref SqlDataReader objSqlDataReader, int nQueryTimeout)
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			if (m_objCmd == null)
+			{
+				m_strLastError = "Cannot connect to database";
+				return false;
+			}
+			if (nQueryTimeout > 60)
+			{
+				m_objCmd.CommandTimeout = nQueryTimeout;
+			}
+			m_objCmd.CommandText = strQuery;
+			objSqlDataReader = m_objCmd.ExecuteReader();
+			m_objCmd.CommandTimeout = m_nQueryTimeout;
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+			return false;
+		}
+		return true;
+	}
+
+	public string GetlastError()
+	{
+		return m_strLastError;
+	}
+
+	public int GetDefaulQueryTimeout()
+	{
+		return m_nQueryTimeout;
+	}
+
+	public bool ExecuteSQLScript(string strFilePath)
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			string text = File.ReadAllText(strFilePath);
+			string[] array = Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+			int num = 0;
+			while (num < array.Length)
+			{
+				string text2 = array[num];
+				if (text2.Trim().Length > 0)
+				{
+					ExecuteQuery(text2, 0);
+				}
+				num++;
+			}
+		}
+		catch (IOException)
+		{
+			return false;
+		}
+		return true;
+	}
+
+	public SqlConnection Getconnection()
+	{
+		return m_objSecuritySqlConnection;
+	}
+
+	protected virtual void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			ReleaseResources();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}

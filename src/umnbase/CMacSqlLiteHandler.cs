@@ -1,0 +1,46 @@
+using System;
+using System.Data.SQLite;
+
+internal class SqlLIteHandler
+{
+	private SQLiteConnection m_db;
+
+	private string m_stringError;
+
+	public SqlLIteHandler()
+	{
+	}
+
+	public bool OpenDb()
+	{
+		bool result = false;
+		m_stringError = string.Empty;
+		try
+		{
+			m_db.Open();
+			result = true;
+		}
+		catch (Exception ex)
+		{
+			string message = ex.Message;
+			m_stringError = message;
+		}
+		return result;
+	}
+
+	public void Close()
+	{
+		m_stringError = "";
+		m_db.Close();
+	}
+
+	public void SetError(string stringError)
+	{
+		m_stringError = stringError;
+	}
+
+	public string GetError()
+	{
+		return m_stringError;
+	}
+}
