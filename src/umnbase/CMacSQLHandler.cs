@@ -90,6 +90,47 @@ internal partial class CSQLHandler : IDisposable
 		return MakeSQLConnection();
 	}
 
+	private bool MakeSQLConnection()
+	{
+		m_strLastError = string.Empty;
+		try
+		{
+			if (m_objSecuritySqlConnection != null)
+			{
+				if (!m_bForceReconnect)
+				{
+					return true;
+				}
+				CloseConnection();
+			}
+			SqlConnectionStringBuilder objBuilder = new SqlConnectionStringBuilder();
+			objBuilder.DataSource = m_strServerName;
+			objBuilder.InitialCatalog = m_strDatabaseName;
+			objBuilder.ConnectTimeout = m_nConnTimeOut;
+			if (m_nAuthMode == 0)
+			{
+				objBuilder.IntegratedSecurity = true;
+			}
+			else
+			{
+				objBuilder.UserID = m_strUserName;
+				objBuilder.Password = m_strPassword;
+			}
+			SqlConnection objConnection = new SqlConnection(objBuilder.ConnectionString);
+			objConnection.Open();
+			m_objSecuritySqlConnection = objConnection;
+			m_objCmd = m_objSecuritySqlConnection.CreateCommand();
+			m_objCmd.CommandTimeout = m_nQueryTimeout;
+		}
+		catch (Exception exception)
+		{
+			string message = exception.Message;
+			m_strLastError = message;
+			return false;
+		}
+		return true;
+	}
+
 	public bool OpenDB(string strDBName)
 	{
 		m_strLastError = string.Empty;
