@@ -7,8 +7,9 @@ internal class SqlLIteHandler
 
 	private string m_stringError;
 
-	public SqlLIteHandler()
+	public SqlLIteHandler(string strDbPath)
 	{
+		m_db = new SQLiteConnection("Data Source=" + strDbPath);
 	}
 
 	public bool OpenDb()
