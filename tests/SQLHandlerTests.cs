@@ -102,7 +102,9 @@ public class SQLHandlerTests : IClassFixture<SqlServerStub>
 		CSQLHandler objHandler = Connect("close");
 		Assert.True(objHandler.CloseConnection());
 		Assert.False(objHandler.IsDbOpen());
-		Assert.True(objHandler.MakeSQLConnection(true, "close"));
+		Assert.True(objHandler.MakeSQLConnection(false, "close"));
+		Assert.True(objHandler.MakeSQLConnection(true, "reopen"));
+		Assert.Equal("reopen", objHandler.Getconnection().Database);
 		objHandler.Dispose();
 		Assert.Null(objHandler.Getconnection());
 	}
