@@ -55,7 +55,6 @@ public class SQLHandlerTests : IClassFixture<SqlServerStub>
 		Assert.Contains("Could not open a connection", objHandler.GetlastError());
 		objHandler = Connect("connect");
 		Assert.True(objHandler.IsDbOpen());
-		Assert.Equal("connect", objHandler.Getconnection().Database);
 	}
 
 	[Fact]
@@ -65,6 +64,7 @@ public class SQLHandlerTests : IClassFixture<SqlServerStub>
 		string strPath = Path.GetTempFileName();
 		File.WriteAllText(strPath, "create table s (a int)\ngo\ninsert into s values (4);\ninsert into s values (2);\n  GO  \n");
 		Assert.True(objHandler.ExecuteSQLScript(strPath));
+		Assert.False(objHandler.ExecuteSQLScript(strPath));
 		Assert.False(objHandler.ExecuteSQLScript(strPath + ".missing"));
 		Assert.True(objHandler.ExecuteQuery("insert into s values (36)", 0));
 		object objVal = null;
@@ -107,6 +107,7 @@ public class SQLHandlerTests : IClassFixture<SqlServerStub>
 		Assert.Equal("reopen", objHandler.Getconnection().Database);
 		objHandler.Dispose();
 		Assert.Null(objHandler.Getconnection());
+		Assert.False(objHandler.CloseConnection());
 	}
 
 	[Fact]

@@ -166,7 +166,7 @@ internal partial class CSQLHandler : IDisposable
 			m_objSecuritySqlConnection = null;
 			GC.Collect();
 		}
-		catch (SqlException ex)
+		catch (Exception ex)
 		{
 			string message = ex.Message;
 			m_strLastError = message;
@@ -279,7 +279,10 @@ internal partial class CSQLHandler : IDisposable
 				string text2 = array[num];
 				if (text2.Trim().Length > 0)
 				{
-					ExecuteQuery(text2, 0);
+					if (!ExecuteQuery(text2, 0))
+					{
+						return false;
+					}
 				}
 				num++;
 			}
