@@ -47,8 +47,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 		}
 	}
 
@@ -124,8 +123,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 			return false;
 		}
 		return true;
@@ -142,8 +140,7 @@ internal partial class CSQLHandler : IDisposable
 			}
 			if (strDBName == "")
 			{
-				string strLastError = "Please specify database name.";
-				m_strLastError = strLastError;
+				m_strLastError = "Please specify database name.";
 				return false;
 			}
 			m_objSecuritySqlConnection.ChangeDatabase(strDBName);
@@ -151,8 +148,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 			return false;
 		}
 	}
@@ -168,8 +164,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception ex)
 		{
-			string message = ex.Message;
-			m_strLastError = message;
+			m_strLastError = ex.Message;
 			return false;
 		}
 		return true;
@@ -195,8 +190,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 			return false;
 		}
 		return true;
@@ -222,8 +216,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 			return false;
 		}
 		return true;
@@ -249,8 +242,7 @@ internal partial class CSQLHandler : IDisposable
 		}
 		catch (Exception exception)
 		{
-			string message = exception.Message;
-			m_strLastError = message;
+			m_strLastError = exception.Message;
 			return false;
 		}
 		return true;

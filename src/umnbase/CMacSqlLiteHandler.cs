@@ -23,8 +23,7 @@ internal class SqlLIteHandler
 		}
 		catch (Exception ex)
 		{
-			string message = ex.Message;
-			m_stringError = message;
+			m_stringError = ex.Message;
 		}
 		return result;
 	}
