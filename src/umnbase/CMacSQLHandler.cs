@@ -263,20 +263,17 @@ internal partial class CSQLHandler : IDisposable
 		m_strLastError = string.Empty;
 		try
 		{
-			string text = File.ReadAllText(strFilePath);
-			string[] array = Regex.Split(text, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
-			int num = 0;
-			while (num < array.Length)
+			string strScript = File.ReadAllText(strFilePath);
+			string[] arrBatches = Regex.Split(strScript, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+			foreach (string strBatch in arrBatches)
 			{
-				string text2 = array[num];
-				if (text2.Trim().Length > 0)
+				if (strBatch.Trim().Length > 0)
 				{
-					if (!ExecuteQuery(text2, 0))
+					if (!ExecuteQuery(strBatch, 0))
 					{
 						return false;
 					}
 				}
-				num++;
 			}
 		}
 		catch (IOException)
